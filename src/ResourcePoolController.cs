@@ -26,7 +26,8 @@ public class ResourcePoolController : MonoBehaviour
     /// Start move resource from "A" to "B" whit jump, where A - _startPos, B = _target.position
     /// _scaleEnd - resource scale end animation
     /// </summary>
-    public static Action<Vector3, Transform, ResourceType, Action, bool, float> PlayResourceMoveWithJumpAction;
+    public static ResourceMoveWithJump PlayResourceMoveWithJumpAction;
+    public delegate void ResourceMoveWithJump(Vector3 _startPos, Transform _target, ResourceType _resourceType, Action _callback = null, bool _scaleEnd = false, float _dellay = 0f);
 
     /// <summary>
     /// Start move resource from "A" to "B" without jump, where A - _startPos, B = _target.position

@@ -380,9 +380,9 @@ public class WorkManController : MonoBehaviour
 
     private void AnimatorFinishReaction()
     {
-        // Collection ends only when the resource reports ResourceCodeState.None. Other Finish
+        // Collection ends only when the resource reports ResourceState.Unavailable. Other Finish
         // events leave the workman collecting.
-        if (concreteResource != null && concreteResource.GetResourceState == ResourceCodeState.None)
+        if (concreteResource != null && concreteResource.GetResourceState == ResourceState.Unavailable)
         {
             taskComplete = true;
 

@@ -14,5 +14,18 @@ namespace Common
         [Header("Key Binding")]
         [SerializeField] private string switchOffAllUIKey = "O";
         [SerializeField] private string switchOnAllUIKey = "P";
+
+        private void Update()
+        {
+            if (Input.GetKeyDown(switchOffAllUIKey))
+            {
+                SwitchOffAllUIAction?.Invoke();
+            }
+
+            if (Input.GetKeyDown(switchOnAllUIKey))
+            {
+                SwitchOnAllUIAction?.Invoke();
+            }
+        }
     }
 }

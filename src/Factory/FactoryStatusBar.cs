@@ -84,7 +84,7 @@ namespace Factory
             }
             resourceIcon.sprite = resourcesStorageSO.GetResourceSprite(concreteFactory.FactoryType);
             resourceCount.text = concreteFactory.ConcreteHex.ZoneStockpile.ToString();
-            levelText.text = $"{concreteFactory.GetConcreteFactorySettings.FactoryName}" +
+            levelText.text = $"{concreteFactory.GetConcreteFactorySettings.BuildingName}" +
                              $"{"\n"}{"LV "}{concreteFactory.ConcreteHex.GetHexLevel}";
         }
 

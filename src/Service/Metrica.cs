@@ -18,6 +18,7 @@ namespace Service
                 { "level_number",_levelNumber.ToString().ToLower()},
                 { "game_mode", _gameMode.ToString().ToLower() },
             };
+            Analytics.ReportEvent("level_start", levelStart);
         }
 
         /// <summary>
@@ -32,6 +33,7 @@ namespace Service
                 { "time", _time.ToString().ToLower() },
                 { "game_mode", _gameMode.ToString().ToLower() },
             };
+            Analytics.ReportEvent("level_end", levelEnd);
         }
 
         public static void VideoAdsAvailableEvent(ADSType _aDSType, PlacementType _placementType, ADSResult _aDSResult)
@@ -43,6 +45,7 @@ namespace Service
                 { "result", _aDSResult.ToString().ToLower() },
                 { "connection", Application.internetReachability != NetworkReachability.NotReachable },
             };
+            Analytics.ReportEvent("video_ads_available", videoAdsAvailable);
         }
 
         public static void VideoAdsStartedEvent(ADSType _aDSType, PlacementType _placementType, ADSResult _aDSResult)
@@ -54,6 +57,7 @@ namespace Service
                 { "result", _aDSResult.ToString().ToLower() },
                 { "connection", Application.internetReachability != NetworkReachability.NotReachable },
             };
+            Analytics.ReportEvent("video_ads_started", videoAdsStarted);
         }
 
         //ADS_WATCH
@@ -66,6 +70,7 @@ namespace Service
                 { "result", _aDSResult.ToString().ToLower() },
                 { "connection", Application.internetReachability != NetworkReachability.NotReachable },
             };
+            Analytics.ReportEvent("video_ads_watch", videoAdsWatch);
         }
 
         //APP_PURCHASE
@@ -78,6 +83,7 @@ namespace Service
                 { "price", _price.ToString().ToLower() },
                 { "inapp_type", "disable_ads" },    
             };
+            Analytics.ReportEvent("app_purchase", appPurchase);
         }
 
         //Rate
@@ -88,6 +94,7 @@ namespace Service
                 { "show_reason", _rateUsReason.ToString().ToLower() },
                 { "rate_result", ((int)_rateResult).ToString().ToLower() },
             };
+            Analytics.ReportEvent("rate_us", rateEvent);
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace Environment
+{
+    public enum LootType
+    {
+        Coin,
+        LootBox
+    }
+}

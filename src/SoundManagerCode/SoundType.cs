@@ -1,0 +1,16 @@
+namespace SoundManagerCode
+{
+    public enum SoundType
+    {
+        None,
+        OpenHex,
+        Coin,
+        Axe,
+        Pick,
+        PlayerAttack,
+        EnemyAttack,
+        TurretShot,
+        ButtonClick,
+        Defeat
+    }
+}
