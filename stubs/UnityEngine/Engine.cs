@@ -32,7 +32,7 @@ namespace UnityEngine
         private static readonly List<Component> components = new List<Component>();
         private static readonly List<Coroutine> routines = new List<Coroutine>();
         private static readonly List<Object> doomed = new List<Object>();
-        private static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
+        private static List<(Collider, Collider)> contacts = new List<(Collider, Collider)>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         #region Host helpers
@@ -389,11 +389,12 @@ namespace UnityEngine
 
         #region Triggers
 
-        /// <summary>Every enabled collider of an active object is a sphere at its object's position.</summary>
+        /// <summary>Every enabled collider of an active object is a sphere at its object's position;
+        /// the messages go out in the scene's creation order.</summary>
         private static void Triggers()
         {
             var live = components.OfType<Collider>().Where(c => !c.destroyed && c.enabled && c.owner.activeInHierarchy).ToArray();
-            var now = new HashSet<(Collider, Collider)>();
+            var now = new List<(Collider, Collider)>();
             for (var i = 0; i < live.Length; i++)
             {
                 for (var j = i + 1; j < live.Length; j++)
@@ -401,16 +402,18 @@ namespace UnityEngine
                     Collider a = live[i], b = live[j];
                     if (a.owner != b.owner && Vector3.Distance(a.transform.position, b.transform.position) < a.Radius + b.Radius)
                     {
-                        now.Add(a.id < b.id ? (a, b) : (b, a));
+                        now.Add((a, b));
                     }
                 }
             }
-            foreach (var (a, b) in now.Where(p => !contacts.Contains(p)).ToArray())
+            var before = new HashSet<(Collider, Collider)>(contacts);
+            var after = new HashSet<(Collider, Collider)>(now);
+            foreach (var (a, b) in now.Where(p => !before.Contains(p)))
             {
                 Notify(a, "OnTriggerEnter", b);
                 Notify(b, "OnTriggerEnter", a);
             }
-            foreach (var (a, b) in contacts.Where(p => !now.Contains(p)).ToArray())
+            foreach (var (a, b) in contacts.Where(p => !after.Contains(p)))
             {
                 Notify(a, "OnTriggerExit", b);
                 Notify(b, "OnTriggerExit", a);
