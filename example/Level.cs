@@ -33,6 +33,7 @@ public class Level
     public PlayerController Player;
     public CinemachineVirtualCamera PlayerCamera;
     public CastleController Castle;
+    public EnemyStorage Enemies;
     public readonly List<HexController> Hexes = new List<HexController>();
     public readonly Dictionary<string, GameObject> Panels = new Dictionary<string, GameObject>();
 
@@ -74,7 +75,7 @@ public class Level
             Data<TutorialStep>("GetTutorialType", TutorialType.SaleOfResources, "GetResourceType", ResourceType.Wood, "GetResourceCount", 3),
             Data<TutorialStep>("GetTutorialType", TutorialType.Upgrade, "GetHexPosition", new Vector2(1, 0))
         });
-        var enemies = Asset<EnemyStorage>("enemies", new[] { Data<EnemyInfo>("EnemyPrefab", Enemy()) });
+        Enemies = Asset<EnemyStorage>("enemies", new[] { Data<EnemyInfo>("EnemyPrefab", Enemy()) });
 
         var spawn = Node("PlayerSpawn", null, 1.5f, 0, -2.5f).transform;
         Stick = Add<Joystick>(Node("Joystick"));
@@ -83,7 +84,7 @@ public class Level
 
         BuildCameras();
         Add<WorldController>(Node("WorldController"), "playerStorageSO", PlayerStorage, "dependencyContainerSO", Dependencies,
-            "gameStorageSO", gameStorage, "enemyStorageSO", enemies, "tutorialStorageSO", tutorial, "enemiesContainer", Node("Enemies").transform);
+            "gameStorageSO", gameStorage, "enemyStorageSO", Enemies, "tutorialStorageSO", tutorial, "enemiesContainer", Node("Enemies").transform);
         Add<TutorialSystem>(Node("TutorialSystem"), "playerStorageSO", PlayerStorage, "tutorialStorageSO", tutorial);
         BuildInterface();
         BuildServices();
