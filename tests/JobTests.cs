@@ -6,7 +6,6 @@ using Environment;
 using PlayerCode;
 using ResourcesCode;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -210,7 +209,7 @@ public class JobTests : PlayTest
         Action<int> castleHit = _damage => castleHits++;
         CastleController.DamageCastleAction += castleHit;
         After(() => CastleController.DamageCastleAction -= castleHit);
-        float PlayerHP() => All<Slider>().Single(s => s.name == "PlayerHP").value;
+        float PlayerHP() => Assert.Single(Bars("PlayerHP")).value;
 
         // The player hits the enemy in front of it and is hit back
         Host.Go(-5, 4);
@@ -299,18 +298,17 @@ public class JobTests : PlayTest
         PlayTutorial();
         Host.Go(1.5f, -2.5f);
         Assert.True(Until(() => All<EnemyController>().Count(e => !(e is SpecialEnemyController)) >= 2, 200));
-        bool Bars(string name) => All<Slider>().Any(s => s.name == name && Host.Shown(s.transform));
 
         Host.Run("key P");
-        Assert.True(Bars("PlayerHP"));
-        Assert.True(Bars("EnemyHP"));
+        Assert.NotEmpty(Bars("PlayerHP"));
+        Assert.NotEmpty(Bars("EnemyHP"));
         Assert.NotNull(Text("FactoryStock"));
         Host.Run("key O");
-        Assert.False(Bars("PlayerHP"));
-        Assert.False(Bars("EnemyHP"));
+        Assert.Empty(Bars("PlayerHP"));
+        Assert.Empty(Bars("EnemyHP"));
         Assert.Null(Text("FactoryStock"));
         Host.Run("key P");
-        Assert.True(Bars("EnemyHP"));
+        Assert.NotEmpty(Bars("EnemyHP"));
         Assert.NotNull(Text("FactoryStock"));
 
         var output = Output.ToString();

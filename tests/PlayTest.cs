@@ -5,6 +5,7 @@ using System.Linq;
 using PlayerCode;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -55,6 +56,9 @@ public abstract class PlayTest : IDisposable
         Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name && Host.Shown(t.transform))?.text;
 
     protected static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
+
+    /// <summary>The shown sliders of that name.</summary>
+    protected static Slider[] Bars(string name) => All<Slider>().Where(s => s.name == name && Host.Shown(s.transform)).ToArray();
 
     /// <summary>Lets frames pass until the condition holds, at most the given game time.</summary>
     protected static bool Until(Func<bool> condition, float seconds)

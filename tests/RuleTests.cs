@@ -6,7 +6,6 @@ using Enemy;
 using PlayerCode;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -77,7 +76,7 @@ public class RuleTests : PlayTest
         Host.Wait(1);
         Assert.Equal(new Vector3(0, 0, 1.5f), agent.destination);
         enemy.TakeDamage(13);
-        Assert.Equal(0.5f, All<Slider>().Single(s => s.name == "EnemyHP" && Host.Shown(s.transform)).value);
+        Assert.Equal(0.5f, Assert.Single(Bars("EnemyHP")).value);
 
         Host.Go(0, 4);
         Assert.True(Until(() => hits.Count > 0, 5));
@@ -93,9 +92,9 @@ public class RuleTests : PlayTest
         Host.Wait(0.5f);
         Assert.True(enemy.Velocity.magnitude > 1);
 
-        Assert.True(Until(() => All<Slider>().Any(s => s.name == "EnemyHP" && Host.Shown(s.transform)), 5));
+        Assert.True(Until(() => Bars("EnemyHP").Length > 0, 5));
         Assert.Contains("[sound] TurretShot", Output.ToString());
-        Assert.Equal((22f - 5 - 2) / 22, All<Slider>().Single(s => s.name == "EnemyHP" && Host.Shown(s.transform)).value);
+        Assert.Equal((22f - 5 - 2) / 22, Assert.Single(Bars("EnemyHP")).value);
     }
 
     [Fact]

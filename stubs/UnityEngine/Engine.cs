@@ -492,7 +492,7 @@ namespace UnityEngine
 
         /// <summary>The engine's own types copy every field not marked NonSerialized; the game's types
         /// copy public and [SerializeField] fields.</summary>
-        private static IEnumerable<FieldInfo> Serialized(Type type)
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (; type != null && type != typeof(object); type = type.BaseType)
             {
@@ -508,11 +508,9 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<FieldInfo> SerializedFields(Type type) => Serialized(type);
-
         private static void CopyFields(object from, object to, Type type, Dictionary<object, object> map)
         {
-            foreach (var field in Serialized(type))
+            foreach (var field in SerializedFields(type))
             {
                 field.SetValue(to, Map(field.GetValue(from), map));
             }
