@@ -198,7 +198,7 @@ public class Level
             "dependencyContainerSO", Dependencies, "playerStorageSO", PlayerStorage, "tutorialStorageSO", tutorial,
             "characterController", Add<CharacterController>(root), "playerBody", body.transform,
             "horseAnimatorController", horse, "playerAnimatorController", hero, "playerUI", ui.transform,
-            "hpSlider", Add<Slider>(Node("PlayerHP", ui.transform, 0, 0, 0, true), "value", 1f),
+            "hpSlider", Add<Slider>(Node("PlayerHP", ui.transform, 0, 0, 0, true), "m_Value", 1f),
             "speedFactor", 5f, "rotationFactor", 12f, "targeterContainer", targeter.transform, "targeterRenderer", renderer,
             "progressColor", new Color(1, 1, 0), "invasionColor", new Color(1, 0, 0),
             "targeterArrow", Node("Arrow", targeter.transform).transform);
@@ -359,7 +359,7 @@ public class Level
             .Set("transitions", new[] { Data<BehaviourTransition>("Decision", BehaviourDecision.CanAttack, "TrueState", remain, "FalseState", chase) });
         Add<T>(root, "dependencyContainerSO", Dependencies,
             "enemyAnimator", Add<EnemyAnimatorController>(body, "enemyAnimator", animator, "leftStep", body.transform, "rightStep", body.transform),
-            "navAgent", Add<NavMeshAgent>(root), "enemyUI", ui.transform, "hpSlider", Add<Slider>(Node("EnemyHP", ui.transform, 0, 0, 0, true), "value", 1f),
+            "navAgent", Add<NavMeshAgent>(root), "enemyUI", ui.transform, "hpSlider", Add<Slider>(Node("EnemyHP", ui.transform, 0, 0, 0, true), "m_Value", 1f),
             "enemyBaseHP", hp, "enemyBasePower", power, "enemySpeed", 2f, "castleAttackDistance", 0.5f, "playerAttackDistance", 1.5f,
             "playerDetectDistance", 3f, "attackDuration", 1f, "rewardValue", reward, "currentState", idle, "remainState", remain);
         return root;

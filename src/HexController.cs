@@ -230,10 +230,9 @@ public class HexController : MonoBehaviour
     }
 
     /// <summary>
-    /// This assigns the stored copy itself, not a fresh clone, so later changes alter the saved
-    /// start state.
+    /// Takes a fresh copy of the stored start state, so play never alters it.
     /// </summary>
-    private void FallRection() => ConcreteHex = startingHex;
+    private void FallRection() => ConcreteHex = (Hex)startingHex.Clone();
 
     private void OpenStepReaction(Vector2 _hexPosition)
     {

@@ -201,12 +201,12 @@ public class WorldController : MonoBehaviour
     }
 
     /// <summary>
-    /// Entry point for enemies created elsewhere; Dictionary.Add throws if that transform is
-    /// already tracked.
+    /// Entry point for enemies created elsewhere; registering a tracked transform again replaces
+    /// its entry.
     /// </summary>
     public void AddEnemy(EnemyController _controller)
     {
-        enemies.Add(_controller.transform, _controller);
+        enemies[_controller.transform] = _controller;
         _controller.Init(playerStorageSO.ConcretePlayer.SurvivalDays, RemoveEnemy);
     }
 
@@ -226,6 +226,7 @@ public class WorldController : MonoBehaviour
         else if (!tutorialStorageSO.IsTutorialFinished())
         {
             GameManager.StartTutorialAction?.Invoke();
+            startPeriodTime = DateTime.UtcNow;
             Service.Metrica.StartLevelEvent(playerStorageSO.ConcretePlayer.SurvivalDays, GameMode.Tutorial);
         }
         else

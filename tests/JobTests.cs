@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Enemy;
 using Environment;
 using PlayerCode;
@@ -173,7 +174,10 @@ public class JobTests : PlayTest
         Assert.Equal(1, periods);
         Assert.Equal(1, Player.SurvivalDays);
         Assert.Equal("30", Text("Price (0,-1)"));
-        Assert.Contains("\"game_mode\":\"tutorial\"", Output.ToString().Split('\n').Single(l => l.StartsWith("[analytics] level_end")));
+        var end = Output.ToString().Split('\n').Single(l => l.StartsWith("[analytics] level_end"));
+        Assert.Contains("\"game_mode\":\"tutorial\"", end);
+        // The seconds since the tutorial started, which this test plays in well under a minute
+        Assert.InRange(int.Parse(Regex.Match(end, "\"time\":\"(\\d+)\"").Groups[1].Value), 0, 60);
     }
 
     [Fact]
@@ -246,7 +250,18 @@ public class JobTests : PlayTest
         Assert.True(Level.Dependencies.BestResult >= 1);
         Assert.Empty(Player.Hexs);
         Assert.False(Host.Click("PlayAgain"));
+        PlayAgainFromTheStartState();
 
+        // The second fall, after the factory is opened again, restores the map again
+        OpenFactory();
+        Host.Go(8, -4);
+        Assert.True(Until(() => Level.Panels["LevelResult"].activeSelf, 500));
+        PlayAgainFromTheStartState();
+        Assert.DoesNotContain("[exception]", Output.ToString());
+    }
+
+    private void PlayAgainFromTheStartState()
+    {
         Host.Wait(1.5f);
         Assert.True(Host.Click("PlayAgain"));
         Host.Wait(0.1f);
@@ -254,6 +269,7 @@ public class JobTests : PlayTest
         Assert.Equal(new[] { HexState.Open, HexState.Available, HexState.Hidden, HexState.Hidden, HexState.Open },
             Level.Hexes.Select(h => h.ConcreteHex.GetHexState));
         Assert.Equal(new[] { 2, 1, 1, 1, 1 }, Level.Hexes.Select(h => h.ConcreteHex.GetHexLevel));
+        Assert.Equal(0, Hex(1, 0).ZoneStockpile);
         Assert.Equal(20, Hex(1, 0).ZonePrice);
         Assert.Equal(1, Player.SurvivalDays);
         Assert.Equal(12, Lens);

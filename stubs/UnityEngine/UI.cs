@@ -14,7 +14,10 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        public float value;
+        private float m_Value;
+
+        /// <summary>Kept within the slider's range, 0 to 1.</summary>
+        public float value { get => m_Value; set => m_Value = Mathf.Clamp(value, 0, 1); }
     }
 
     public class Button : Behaviour
