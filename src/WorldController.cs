@@ -225,8 +225,8 @@ public class WorldController : MonoBehaviour
         }
         else if (!tutorialStorageSO.IsTutorialFinished())
         {
-            GameManager.StartTutorialAction?.Invoke();
             startPeriodTime = DateTime.UtcNow;
+            GameManager.StartTutorialAction?.Invoke();
             Service.Metrica.StartLevelEvent(playerStorageSO.ConcretePlayer.SurvivalDays, GameMode.Tutorial);
         }
         else
