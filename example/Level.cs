@@ -38,6 +38,7 @@ public class Level
     public readonly Dictionary<string, GameObject> Panels = new Dictionary<string, GameObject>();
 
     private ResourcesStorage resources;
+    public ResourcesStorage Resources => resources;
     private GameStorage gameStorage;
     private TutorialStorage tutorial;
 

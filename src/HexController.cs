@@ -205,8 +205,8 @@ public class HexController : MonoBehaviour
     {
         // The inner radius is outer × √3/2; with 2.0 that gives about 1.732.
         innerRadius = outerRadius * 0.866025404f;
-        // The x and y×0.5 terms cancel y/2, so x = q × 2·inner; z = r × 1.5·outer. For (1,2) with
-        // outer 2: x ≈ 3.46, z = 6.
+        // y/2 is integer division: on even rows the y×0.5 term cancels it, so x = q × 2·inner, and
+        // odd rows shift half a cell; z = r × 1.5·outer. For (1,2) with outer 2: x ≈ 3.46, z = 6.
         concreteCellPosition.x = (
             ConcreteHex.GetHexPosition.x + ConcreteHex.GetHexPosition.y * 0.5f - ConcreteHex.GetHexPosition.y / 2) 
             * (innerRadius * 2f);

@@ -62,7 +62,7 @@ public class ResourceMover : MonoBehaviour
 
         // The jump point sits 3 units above the start plus that offset; without a jump, the first
         // phase goes straight to the target position.
-        toPos = _withJump ? transform.position + new Vector3(pointToJump.x, 3f, pointToJump.y) : _target.position;
+        toPos = _withJump ? transform.position + new Vector3(pointToJump.x, 3f, _directionMove ? pointToJump.z : pointToJump.y) : _target.position;
 
         // Reconfiguring a mover that is already flying cancels its previous animation.
         if (coroutineStartResourceMove != null) StopCoroutine(coroutineStartResourceMove);

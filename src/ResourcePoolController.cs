@@ -68,13 +68,14 @@ public class ResourcePoolController : MonoBehaviour
 
     #region PRIVATE METHODS
     /// <summary>
-    /// The delay argument is not passed to Config, so jump moves always use a zero delay.
+    /// The delay argument is passed to Config, so the mover waits that long after its hop before
+    /// it chases the target.
     /// </summary>
     private void PlayResourceWithJumpMove(Vector3 _startPos, Transform _target, ResourceType _resourceType, Action _callback, bool _scaleEnd, float _dellay)
     {
         var move = GetFreeResource(_resourceType);
         move.transform.position = _startPos;
-        move.Config(_target, _callback, _scaleEnd, true);
+        move.Config(_target, _callback, _scaleEnd, true, false, _dellay);
     }
 
     private void PlayResourceMove(Vector3 _startPos, Transform _target, ResourceType _resourceType, Action _callback, bool _scaleEnd)

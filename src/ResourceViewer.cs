@@ -46,7 +46,8 @@ public class ResourceViewer : MonoBehaviour
     private void OnEnable()
     {
         // Unsubscribed only in OnDestroy, so a viewer that was hidden at zero still hears changes
-        // and can show itself again.
+        // and can show itself again; the removal first keeps one subscription over re-enables.
+        Player.ChangeResCountAction -= ChangePlayerResourceReaction;
         Player.ChangeResCountAction += ChangePlayerResourceReaction;
         
         ShowResource(playerStorageSO.ConcretePlayer.HaveResources(resourceType));
@@ -76,7 +77,7 @@ public class ResourceViewer : MonoBehaviour
         if (_resourceCount <= 0)
         {
             // inMotion blocks a new slide while one is running. A change that arrives mid-slide
-            // updates only the text.
+            // updates only the text until the slide ends and checks the count again.
             if (gameObject.activeInHierarchy && !inMotion)
             {
                 inMotion = true;
@@ -87,6 +88,8 @@ public class ResourceViewer : MonoBehaviour
                     // Snaps back to the resting position while inactive.
                     viewerContainer.DOAnchorPosX(normalPositionX, 0f);
                     inMotion = false;
+                    // A count that rose during the slide shows the viewer again.
+                    ShowResource(playerStorageSO.ConcretePlayer.HaveResources(resourceType));
                 });
             }
         }
@@ -106,6 +109,8 @@ public class ResourceViewer : MonoBehaviour
                     .OnComplete(() =>
                     {
                         inMotion = false;
+                        // A count that fell to zero during the slide hides the viewer again.
+                        ShowResource(playerStorageSO.ConcretePlayer.HaveResources(resourceType));
                     });
                 gameObject.SetActive(true);
             }

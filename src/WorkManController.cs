@@ -216,7 +216,7 @@ public class WorkManController : MonoBehaviour
                 }
             }
 
-            collectedResources -= releaseCounter;
+            collectedResources -= Mathf.Min(releaseCounter, collectedResources);
 
             releaseCounter *= 2;
 
@@ -410,8 +410,10 @@ public class WorkManController : MonoBehaviour
     {
         invasionMode = true;
 
-        // Interrupts whatever routine is running. invasionMode then blocks showing until
-        // PeriodReaction.
+        // Interrupts whatever routine, collection or show tween is running. invasionMode then
+        // blocks showing until PeriodReaction.
+        workmanAnimator.StopOperation();
+        transform.DOKill();
         if (concreteCoroutine != null) StopCoroutine(concreteCoroutine);
         concreteCoroutine = StartCoroutine(MoveToHide());
     }

@@ -106,9 +106,8 @@ public class WorldController : MonoBehaviour
 
         for (int i = 0; i < playerStorageSO.ConcretePlayer.Hexs.Count; i++)
         {
-            // The dictionary indexer throws if the saved data holds a position with no hex in the
-            // scene, so the null check does not cover that case.
-            var tmp = hexControllers[playerStorageSO.ConcretePlayer.Hexs[i].GetHexPosition];
+            // A saved position with no hex in the scene finds no controller and is skipped.
+            hexControllers.TryGetValue(playerStorageSO.ConcretePlayer.Hexs[i].GetHexPosition, out var tmp);
             if (tmp != null) { tmp.InitHex(playerStorageSO.ConcretePlayer.Hexs[i]); }
         }
 
@@ -348,7 +347,7 @@ public class WorldController : MonoBehaviour
             return true;
         }
 
-        tmpCoord.x = _hex.GetHexPosition.x + 1;
+        tmpCoord.x = _hex.GetHexPosition.x - 1;
         tmpCoord.y = _hex.GetHexPosition.y + 1;
 
         if (hexControllers.ContainsKey(tmpCoord) &&

@@ -299,6 +299,8 @@ public class JobTests : PlayTest
     {
         OpenFactory();
         Host.Go(3, -5);
+        // A saved hex that the scene no longer has is passed over
+        Player.AddHexInfo(new Hex().Set("GetHexPosition", new Vector2Int(5, 5)));
         Restart();
 
         Assert.Equal("180", Text("Coins"));
@@ -306,6 +308,7 @@ public class JobTests : PlayTest
         Assert.Equal(HexState.Available, Hex(-1, 0).GetHexState);
         Assert.Equal(1, Player.TutorialStep);
         Assert.Single(All<WorkManController>());
+        Assert.Equal(new[] { "Main" }, Level.Panels.Where(p => p.Value.activeSelf).Select(p => p.Key));
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Enemy;
 using PlayerCode;
+using ResourcesCode;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -38,6 +39,8 @@ public class RuleTests : PlayTest
         After(() => GameManager.LoadingWorldError -= error);
         HexAt(1, 0).OpeningHexs.Add(new Vector2(0, -1));
         HexAt(-1, 0).Set("HexActivator", new Vector2(5, 5));
+        // The castle is the open neighbour of (1,-1) at x-1,y+1
+        Assert.True(Level.Dependencies.GetWorldController.CheckAvailableNeighbors(new Hex().Set("GetHexPosition", new Vector2Int(1, -1))));
 
         OpenFactory();
 
@@ -58,6 +61,60 @@ public class RuleTests : PlayTest
         Assert.False(Player.IsTutorialComplite);
         Host.Go(-3.46f, 0);
         Assert.Equal(4, Player.TutorialStep);
+    }
+
+    [Fact]
+    public void AWorkmanDeliversEveryUnitHeCollectsHoweverTheyFitTheReleaseBatches()
+    {
+        // Six units a tree: released as 1, 2 and 3
+        Level.Resources.GetResource(ResourceType.Wood).Set("ResourceCount", 2);
+        OpenFactory();
+        Assert.True(Until(() => Wood >= 11, 30));
+        Host.Wait(2);
+        Assert.Equal(12, Wood);
+    }
+
+    [Fact]
+    public void AnInvasionStopsACollectingWorkmanAndHidesHimAtTheFactory()
+    {
+        OpenFactory();
+        Host.Go(3, -5);
+        var workman = All<WorkManController>().Single();
+        var trees = All<ResourceController>();
+        Assert.True(Until(() => trees.Any(t => Vector3.Distance(workman.transform.position, t.ContactPoint.position) < 0.3f), 30));
+        Host.Wait(0.1f);
+
+        GameManager.StartInvasionAction?.Invoke();
+        Host.Wait(5);
+        Assert.True(workman.transform.localScale.x < 0.01f);
+        Assert.True(Vector3.Distance(workman.transform.position, All<FactoryController>().Single().WorkmanShowPosition.position) < 0.3f);
+        Assert.DoesNotContain(trees, t => t.GetResourceState == ResourceState.Unavailable);
+    }
+
+    [Fact]
+    public void AResourceViewerFollowsACountThatChangesMidSlideAndLeavesNoHandlerBehind()
+    {
+        Host.Wait(1);
+        Player.AddResource(ResourceType.Wood, 2);
+        Host.Wait(1);
+        // The count comes back while the viewer slides out
+        Player.GetResource(ResourceType.Wood, 2);
+        Host.Wait(0.1f);
+        Player.AddResource(ResourceType.Wood, 1);
+        Host.Wait(1);
+        Assert.Equal("1", Text("Wood"));
+
+        Player.GetResource(ResourceType.Wood, 1);
+        Host.Wait(1);
+        // and runs out while it slides in
+        Player.AddResource(ResourceType.Wood, 1);
+        Host.Wait(0.1f);
+        Player.GetResource(ResourceType.Wood, 1);
+        Host.Wait(1);
+        Assert.Null(Text("Wood"));
+
+        Restart();
+        Assert.DoesNotContain(Player.ChangeResCountAction.GetInvocationList(), d => d.Target is ResourceViewer viewer && viewer == null);
     }
 
     [Fact]

@@ -231,6 +231,7 @@ namespace UnityEngine
         internal const float Rad2Deg = 180f / MathF.PI;
 
         public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Abs(float f) => Math.Abs(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
