@@ -410,10 +410,11 @@ public class WorkManController : MonoBehaviour
     {
         invasionMode = true;
 
-        // Interrupts whatever routine, collection or show tween is running. invasionMode then
-        // blocks showing until PeriodReaction.
+        // Interrupts whatever routine, collection or show tween is running, and gives the taken
+        // resource back. invasionMode then blocks showing until PeriodReaction.
         workmanAnimator.StopOperation();
         transform.DOKill();
+        if (concreteResource != null) concreteResource.FreeResource();
         if (concreteCoroutine != null) StopCoroutine(concreteCoroutine);
         concreteCoroutine = StartCoroutine(MoveToHide());
     }

@@ -75,7 +75,7 @@ public class RuleTests : PlayTest
     }
 
     [Fact]
-    public void AnInvasionStopsACollectingWorkmanAndHidesHimAtTheFactory()
+    public void AnInvasionStopsACollectingWorkmanHidesHimAtTheFactoryAndFreesHisTree()
     {
         OpenFactory();
         Host.Go(3, -5);
@@ -88,7 +88,7 @@ public class RuleTests : PlayTest
         Host.Wait(5);
         Assert.True(workman.transform.localScale.x < 0.01f);
         Assert.True(Vector3.Distance(workman.transform.position, All<FactoryController>().Single().WorkmanShowPosition.position) < 0.3f);
-        Assert.DoesNotContain(trees, t => t.GetResourceState == ResourceState.Unavailable);
+        Assert.All(trees, t => Assert.Equal(ResourceState.Available, t.GetResourceState));
     }
 
     [Fact]

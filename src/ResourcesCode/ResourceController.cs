@@ -91,6 +91,14 @@ namespace ResourcesCode
             GetResourceState = ResourceState.Busy;
         }
 
+        /// <summary>
+        /// Gives a taken node back, with the parts it has left, when its workman is called away.
+        /// </summary>
+        public void FreeResource()
+        {
+            if (GetResourceState == ResourceState.Busy) GetResourceState = ResourceState.Available;
+        }
+
         public int CollectResource()
         {
             resourceKinds[hp].gameObject.SetActive(false);
