@@ -23,7 +23,7 @@ public class ResourceMover : MonoBehaviour
     private Coroutine coroutineStartResourceMove;
     private float resourceScale;
     private float startDistanceToTarget;
-    private float currencyDistance;
+    private float currentDistance;
     private float yMultiplier = 4.0f;
     private Vector3 toPosition;
     private float interpolant;
@@ -79,7 +79,7 @@ public class ResourceMover : MonoBehaviour
         // coroutine.
         target = null;
         startDistanceToTarget = Vector3.Distance(_from, _to);
-        currencyDistance = startDistanceToTarget;
+        currentDistance = startDistanceToTarget;
 
         // An endless incremental shake spins the icon; the DOKill calls are what stop it.
         transform.DOShakeRotation(2.0f, 120.0f, 5, 90, true).SetLoops(-1, LoopType.Incremental);
@@ -87,16 +87,16 @@ public class ResourceMover : MonoBehaviour
         {
             // As remaining distance falls from start to 0, the interpolant falls from 1 to 0, so
             // the curve sets the arc height (times yMultiplier 4) over the flight.
-            interpolant = Mathf.InverseLerp(0.0f, startDistanceToTarget, currencyDistance);
+            interpolant = Mathf.InverseLerp(0.0f, startDistanceToTarget, currentDistance);
             curveValue = Mathf.Lerp(0.0f, 1.0f, interpolant);
             toPosition.Set(_to.x, _to.y + resourceMoveCurve.Evaluate(curveValue) * yMultiplier, _to.z);
             transform.position = Vector3.MoveTowards(transform.position, toPosition, Time.deltaTime * 10f);
             // Distance is measured in the horizontal plane only, so the vertical arc does not
             // delay the finish check.
-            currencyDistance = Vector3.Distance(transform.position, new Vector3(toPosition.x, transform.position.y, toPosition.z));
+            currentDistance = Vector3.Distance(transform.position, new Vector3(toPosition.x, transform.position.y, toPosition.z));
 
             yield return new WaitForFixedUpdate();
-        } while (currencyDistance > 0.05f);
+        } while (currentDistance > 0.05f);
 
         yield return new WaitForSeconds(_delayToMove);
         transform.DOKill();
