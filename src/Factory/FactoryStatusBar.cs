@@ -85,7 +85,7 @@ namespace Factory
             resourceIcon.sprite = resourcesStorageSO.GetResourceSprite(concreteFactory.FactoryType);
             resourceCount.text = concreteFactory.ConcreteHex.ZoneStockpile.ToString();
             levelText.text = $"{concreteFactory.GetConcreteFactorySettings.BuildingName}" +
-                             $"{"\n"}{"LV "}{concreteFactory.ConcreteHex.GetHexLevel}";
+                             $"\n{castlePrefix} {concreteFactory.ConcreteHex.GetHexLevel}";
         }
 
         public void SetCount(int _count)
