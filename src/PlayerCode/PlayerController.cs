@@ -66,7 +66,7 @@ namespace PlayerCode
 		private bool invasionMode;
 		
 		private Enemy.EnemyController currentEnemy;
-		private Vector3 moveVector = new Vector3(0,0,0);
+		private Vector3 moveVector = Vector3.zero;
 
 		private Transform uiTarget;
 		private int currentHP;
@@ -212,7 +212,7 @@ namespace PlayerCode
 				// The joystick's 2D direction becomes camera-space x/y with z 0. Flattening and
 				// normalizing means camera pitch never slows horizontal speed, and any non-zero
 				// stick deflection moves at full speed.
-				moveVector = dependencyContainerSO.GetCamera.transform.TransformDirection((Vector3) dependencyContainerSO.Joystick.Direction);
+				moveVector = dependencyContainerSO.GetCamera.transform.TransformDirection(dependencyContainerSO.Joystick.Direction);
 				moveVector.y = 0;
 				moveVector.Normalize();
 			}

@@ -78,8 +78,8 @@ namespace Service
         {
             Dictionary<string, object> appPurchase = new()
             {
-                { "inapp_id", _product.ToString().ToLower() },
-                { "currency", _currency.ToString().ToLower() },
+                { "inapp_id", _product.ToLower() },
+                { "currency", _currency.ToLower() },
                 { "price", _price.ToString().ToLower() },
                 { "inapp_type", "disable_ads" },    
             };
