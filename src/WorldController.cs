@@ -107,8 +107,8 @@ public class WorldController : MonoBehaviour
         for (int i = 0; i < playerStorageSO.ConcretePlayer.Hexs.Count; i++)
         {
             // A saved position with no hex in the scene finds no controller and is skipped.
-            hexControllers.TryGetValue(playerStorageSO.ConcretePlayer.Hexs[i].GetHexPosition, out var tmp);
-            if (tmp != null) { tmp.InitHex(playerStorageSO.ConcretePlayer.Hexs[i]); }
+            hexControllers.TryGetValue(playerStorageSO.ConcretePlayer.Hexs[i].GetHexPosition, out var hexController);
+            if (hexController != null) { hexController.InitHex(playerStorageSO.ConcretePlayer.Hexs[i]); }
         }
 
         // Activators are checked only after every hex is initialised, because they depend on
